@@ -9,6 +9,10 @@ namespace CallaTo
         void ReturnedBrowseListContainer(UIBrowseList returnedMenu);
     }
 
+    public class UIBrowseList
+    {
+    }
+
     public enum eTrackType
     {
         AudioTrack = 0,

@@ -39,6 +39,48 @@ namespace CallaTo
         }
     }
 
+    /// <summary>
+    /// Title, Artist, Album, Description and AlbumArtURI of a favorite, as its DIDL-Lite metadata gives them.
+    /// </summary>
+    public class WelratraDIDL
+    {
+        private string _title;
+        private string _artist;
+        private string _album;
+        private string _description;
+        private string _albumArtURI;
+
+        public string Title
+        {
+            get { return _title; }
+            set { _title = value; }
+        }
+
+        public string Artist
+        {
+            get { return _artist; }
+            set { _artist = value; }
+        }
+
+        public string Album
+        {
+            get { return _album; }
+            set { _album = value; }
+        }
+
+        public string Description
+        {
+            get { return _description; }
+            set { _description = value; }
+        }
+
+        public string AlbumArtURI
+        {
+            get { return _albumArtURI; }
+            set { _albumArtURI = value; }
+        }
+    }
+
     public class DeviceDataManager
     {
         public string GroupName;

@@ -1,0 +1,2 @@
+// The library keeps static state and fixed ports: one running system per test process, one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
