@@ -104,7 +104,7 @@ namespace Crestron.Logos.SplusObjects
         public StringOutput(uint number, SplusObject owner) : base(number, number, owner) { }
         public string Value { get; private set; } = "";
         public void UpdateValue(string value) { Value = value ?? ""; Changed(); }
-        public void UpdateValue(CrestronString value) { UpdateValue(value == null ? "" : value.ToString()); }
+        public void UpdateValue(CrestronString value) { UpdateValue(ReferenceEquals(value, null) ? "" : value.ToString()); }
     }
 
     /// <summary>A SIMPL+ array of signals, indexed from 1.</summary>
@@ -124,7 +124,7 @@ namespace Crestron.Logos.SplusObjects
         public void UpdateValue(string value) { _value = value ?? ""; }
         public override string ToString() { return _value; }
         public static explicit operator CrestronString(string value) { return new CrestronString(value); }
-        public static bool operator ==(CrestronString a, string b) { return (a == null ? null : a._value) == b; }
+        public static bool operator ==(CrestronString a, string b) { return (ReferenceEquals(a, null) ? null : a._value) == b; }
         public static bool operator !=(CrestronString a, string b) { return !(a == b); }
         public override bool Equals(object obj) { return obj != null && obj.ToString() == _value; }
         public override int GetHashCode() { return _value.GetHashCode(); }
