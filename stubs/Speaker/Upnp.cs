@@ -219,7 +219,7 @@ namespace Welratra.Speaker
                 new XElement(Dc + "title", f.title), new XElement(Upnp + "class", "object.itemobject.item.favorite"), new XElement(R + "description", f.description),
                 new XElement(Upnp + "albumArtURI", f.art), new XElement(Dc + "creator", f.artist ?? ""), new XElement(Didl + "res", f.uri),
                 new XElement(R + "resMD", Metadata(f)))));
-            return new XElement(XName.Get("BrowseResponse", "urn:schemas-upnp-org:service:ContentDirectory:1"),
+            return new XElement(XName.Get("BrowseResponse", "urn:schemas-upnp-org:service:ContentDirectory:1"), new XAttribute(XNamespace.Xmlns + "u", "urn:schemas-upnp-org:service:ContentDirectory:1"),
                 new XElement("Result", didl), new XElement("NumberReturned", favorites.Count), new XElement("TotalMatches", favorites.Count), new XElement("UpdateID", 1));
         }
 
@@ -251,7 +251,7 @@ namespace Welratra.Speaker
         private Tuple<string, string, string> AVTransportAction(Player player, string name, Func<string, string> arg)
         {
             Group group = player.Group;
-            var response = new XElement(XName.Get(name + "Response", AVTransport));
+            var response = new XElement(XName.Get(name + "Response", AVTransport), new XAttribute(XNamespace.Xmlns + "u", AVTransport));
             switch (name)
             {
                 case "SetAVTransportURI":

@@ -17,6 +17,7 @@ namespace Welratra.Tests
     {
         public readonly Household Household;
         public readonly ControlSystem System;
+        public readonly CallaTo.JoinUI JoinUI;
         public readonly List<string> Outputs = new List<string>();
         private readonly StringWriter _console = new StringWriter();
         private readonly TextWriter _synchronizedConsole;
@@ -28,6 +29,7 @@ namespace Welratra.Tests
             Console.SetOut(_synchronizedConsole);
             Household = new Household(Path.Combine(AppContext.BaseDirectory, "household.json"));
             Household.Start();
+            JoinUI = new CallaTo.JoinUI(); // a caller of the library's join-level interface, made before the system starts
             System = new ControlSystem();
             System.Output += line => { lock (Outputs) Outputs.Add(line); };
             Assert.True(WaitFor(() => Out("SYSTEM", "SYSTEMCOMPLETE_FB") == "1", 40000), "the system did not complete its start-up");

@@ -790,6 +790,7 @@ namespace CallaTo
 
         public void SetPlayer(int grouptoselect)
         {
+            SelectedGroup = grouptoselect;
             try
             {
                 _updateDeviceInstanceLock.Enter();

@@ -918,6 +918,8 @@ namespace CallaTo
 
         public void SetPlayer(int grouptoselect)
         {
+            SelectedGroup = grouptoselect;
+
             UnsubscribeToEvents();
 
             if(DeviceInstance != null) DeviceInstance.ClearCommandQueue();
