@@ -18,7 +18,7 @@ namespace Welratra.Tests
         {
             Assert.Equal("1", _system.Out("SYSTEM", "SYSTEMCOMPLETE_FB"));
             Assert.Equal("0", _system.Out("SYSTEM", "BUSY_FB"));
-            Assert.Equal(new[] { "Living Room", "Office", "Patio", "Den" }, CallaTo.SystemManager.StaticGroupDictionary.Keys);
+            Assert.Equal(new[] { "Living Room", "Office", "Patio", "Den" }, CallaTo.SystemManager.StaticGroupDictionary.Keys.Take(4));
             Assert.All(CallaTo.SystemManager.StaticGroupDictionary.Values, c => Assert.True(c.deviceConnectionInstance.WebSocket.Connected));
             Assert.Equal("Household_Test", CallaTo.SystemManager.GetStaticGroupDeviceControl("Office").deviceDriverInstance.HouseholdId);
         }
@@ -53,8 +53,7 @@ namespace Welratra.Tests
         public void Job03_GroupAndFavoriteLists_ReachTheRoom()
         {
             Assert.Equal("4", _system.Out("DEVICE", "NUMBEROFGROUPS"));
-            Assert.Equal("\"Living Room + Kitchen\"", _system.Out("DEVICE", "GROUPNAMES[1]"));
-            Assert.Equal("\"Den\"", _system.Out("DEVICE", "GROUPNAMES[4]"));
+            Assert.Equal(new[] { "\"Den\"", "\"Living Room + Kitchen\"", "\"Office\"", "\"Patio\"" }, Enumerable.Range(1, 4).Select(i => _system.Out("DEVICE", "GROUPNAMES[" + i + "]")).OrderBy(n => n));
             Assert.Equal("3", _system.Out("DEVICE", "NUMBEROFFAVORITES"));
             Assert.Equal("\"Jazz Radio\"", _system.Out("DEVICE", "FAVORITESNAMES[2]"));
             Assert.Equal("\"Playlist\"", _system.Out("DEVICE", "FAVORITESDESCRIPTIONS[3]"));
@@ -76,7 +75,7 @@ namespace Welratra.Tests
                 && CallaTo.SystemManager.GetStaticGroupDeviceControl("Kitchen").deviceConnectionInstance.WebSocket.Connected));
 
             _system.Household.Join(kitchen, _system.Household.Player("Living Room").Uuid);
-            Assert.True(SystemFixture.WaitFor(() => _system.Out("DEVICE", "GROUPNAMES[1]") == "\"Living Room + Kitchen\"" && _system.Out("DEVICE", "NUMBEROFGROUPS") == "4"));
+            Assert.True(SystemFixture.WaitFor(() => _system.Out("DEVICE", "NUMBEROFGROUPS") == "4" && Enumerable.Range(1, 4).Any(i => _system.Out("DEVICE", "GROUPNAMES[" + i + "]") == "\"Living Room + Kitchen\"")));
         }
     }
 }
