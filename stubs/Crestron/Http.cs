@@ -69,7 +69,7 @@ namespace Crestron.SimplSharp.Net.Http
 
         public int DispatchAsync(HttpClientRequest request, HTTPClientResponseCallback callback)
         {
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 HttpClientResponse response = null;
                 try
@@ -81,8 +81,8 @@ namespace Crestron.SimplSharp.Net.Http
                         message.Content.Headers.TryAddWithoutValidation("Content-Type", request.Header.ContentType);
                     foreach (HttpHeader header in request.Header.List)
                         message.Headers.TryAddWithoutValidation(header.Name, header.Value);
-                    using (var answer = Client.Send(message))
-                        response = new HttpClientResponse((int)answer.StatusCode, answer.Content.ReadAsByteArrayAsync().Result);
+                    using (var answer = await Client.SendAsync(message))
+                        response = new HttpClientResponse((int)answer.StatusCode, await answer.Content.ReadAsByteArrayAsync());
                 }
                 catch (Exception ex)
                 {
@@ -159,7 +159,7 @@ namespace Crestron.SimplSharp.Net.Http
             {
                 HttpListenerContext context = await _listener.GetContextAsync();
                 var buffer = new MemoryStream();
-                context.Request.InputStream.CopyTo(buffer);
+                await context.Request.InputStream.CopyToAsync(buffer);
                 var args = new OnHttpRequestArgs { Request = new HttpServerRequest(buffer.ToArray()) };
                 args.Request.Header.RequestType = context.Request.HttpMethod;
                 args.Request.Path = context.Request.Url.AbsolutePath;

@@ -50,10 +50,10 @@ namespace Crestron.SimplSharp.CrestronSockets
         public SocketErrorCodes ReceiveDataAsync(UDPServerReceiveCallback callback)
         {
             Socket socket = _socket;
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 int count;
-                try { count = socket.Receive(IncomingDataBuffer); }
+                try { count = await socket.ReceiveAsync(IncomingDataBuffer, SocketFlags.None); }
                 catch (Exception) { return; } // closed by DisableUDPServer
                 ErrorLog.Guard(() => callback(this, count));
             });
@@ -92,10 +92,10 @@ namespace Crestron.SimplSharp.CrestronSockets
         public SocketErrorCodes ReceiveDataAsync(TCPClientReceiveCallback callback)
         {
             if (!_client.Connected) return SocketErrorCodes.SOCKET_NOT_CONNECTED;
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 int count;
-                try { count = _client.GetStream().Read(IncomingDataBuffer, 0, IncomingDataBuffer.Length); }
+                try { count = await _client.GetStream().ReadAsync(IncomingDataBuffer, 0, IncomingDataBuffer.Length); }
                 catch (Exception) { return; }
                 ErrorLog.Guard(() => callback(this, count));
             });

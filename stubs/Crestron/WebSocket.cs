@@ -69,7 +69,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
         {
             ClientWebSocket socket = _socket;
             if (socket == null) return WEBSOCKET_RESULT_CODES.WEBSOCKET_CLIENT_NOT_CONNECTED;
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 var message = new MemoryStream();
                 var buffer = new byte[8192];
@@ -79,7 +79,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
                     WebSocketReceiveResult result;
                     do
                     {
-                        result = socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Result;
+                        result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
                         message.Write(buffer, 0, result.Count);
                     } while (!result.EndOfMessage);
                     if (result.MessageType == WebSocketMessageType.Text) type = WEBSOCKET_PACKET_TYPES.WEBSOCKET_PACKET_TYPE_TEXT;

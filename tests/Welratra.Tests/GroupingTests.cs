@@ -7,7 +7,6 @@ namespace Welratra.Tests
 {
     /// <summary>The Grouping Engine's jobs (DESIGN jobs 12, 13) and the rules they rest on.</summary>
     [Collection("System")]
-    [TestCaseOrderer("Welratra.Tests.ByNameOrderer", "Welratra.Tests")]
     public class GroupingTests
     {
         private readonly SystemFixture _system;

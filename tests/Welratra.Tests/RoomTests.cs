@@ -9,7 +9,6 @@ namespace Welratra.Tests
     /// <summary>The Device Engine's jobs, JoinUI and the station lookup (DESIGN jobs 4–11, 15, 16), and the rules
     /// they rest on.</summary>
     [Collection("System")]
-    [TestCaseOrderer("Welratra.Tests.ByNameOrderer", "Welratra.Tests")]
     public class RoomTests
     {
         private const string Playing = "PLAYBACK_STATE_PLAYING";
@@ -184,14 +183,22 @@ namespace Welratra.Tests
 
             Wait(() => Out("ISPLAYING_FB") == "1");
             Rpc(9, "MediaPlayer-00.Pause", "{}");
-            Wait(() => office.State == "PLAYBACK_STATE_PAUSED");
+            Wait(() => office.State == "PLAYBACK_STATE_PAUSED" && Out("ISPAUSED_FB") == "1");
             Assert.True((bool)Rpc(10, "MediaPlayer-00.Play", "{}")["result"]);
             Wait(() => office.State == Playing);
             Assert.Contains(Panel().Concat(WaitForPanel()), m => (string)m["method"] == "MediaPlayer-00.StateChanged" && (string)m["params"]["PlayerState"] == "playing");
 
+            Rpc(12, menu + ".Select", "{\"item\":3}");
+            Wait(() => office.FromQueue && office.State == Playing && Out("NEXTTRACKAVAILABLE_FB") == "1");
+            int first = office.QueueIndex;
+            Assert.True((bool)Rpc(13, "MediaPlayer-00.NextTrack", "{}")["result"]);
+            Wait(() => office.QueueIndex == first + 1 && Out("PREVIOUSTRACKAVAILABLE_FB") == "1");
+            Assert.True((bool)Rpc(14, "MediaPlayer-00.PreviousTrack", "{}")["result"]);
+            Wait(() => office.QueueIndex == first);
+
             Assert.Equal(-32601, (int)Rpc(11, "MediaPlayer-00.NoSuchThing", "{}")["error"]["code"]);
             _system.In("DEVICE FROM_MEDIA_PLAYER not json");
-            Assert.Equal(-32700, (int)Panel().Single()["error"]["code"]);
+            Assert.Equal(-32700, (int)Panel().Single(m => m["error"] != null)["error"]["code"]);
         }
 
         private JObject[] WaitForPanel()

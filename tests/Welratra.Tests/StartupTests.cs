@@ -6,7 +6,6 @@ namespace Welratra.Tests
 {
     /// <summary>Start-up and the System Engine's jobs (DESIGN jobs 1, 2, 3, 14).</summary>
     [Collection("System")]
-    [TestCaseOrderer("Welratra.Tests.ByNameOrderer", "Welratra.Tests")]
     public class StartupTests
     {
         private readonly SystemFixture _system;

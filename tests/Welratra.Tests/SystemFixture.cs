@@ -84,7 +84,7 @@ namespace Welratra.Tests
     [CollectionDefinition("System")]
     public class SystemCollection : ICollectionFixture<SystemFixture> { }
 
-    /// <summary>Runs a class's tests in the order of their names.</summary>
+    /// <summary>Runs each class's tests in the order of their names.</summary>
     public class ByNameOrderer : ITestCaseOrderer
     {
         public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
