@@ -54,9 +54,8 @@ namespace Crestron.SimplSharp.Net.Http
     public class HttpClientResponse
     {
         private readonly byte[] _content;
-        public int Code;
         public Encoding Encoding = Encoding.UTF8;
-        internal HttpClientResponse(int code, byte[] content) { Code = code; _content = content; }
+        internal HttpClientResponse(byte[] content) { _content = content; }
         public string ContentString { get { return Encoding.GetString(_content); } }
     }
 
@@ -82,7 +81,7 @@ namespace Crestron.SimplSharp.Net.Http
                     foreach (HttpHeader header in request.Header.List)
                         message.Headers.TryAddWithoutValidation(header.Name, header.Value);
                     using (var answer = await Client.SendAsync(message))
-                        response = new HttpClientResponse((int)answer.StatusCode, await answer.Content.ReadAsByteArrayAsync());
+                        response = new HttpClientResponse(await answer.Content.ReadAsByteArrayAsync());
                 }
                 catch (Exception ex)
                 {
