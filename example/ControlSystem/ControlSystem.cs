@@ -15,12 +15,12 @@ namespace Welratra.Example
     {
         private readonly Dictionary<string, Dictionary<string, Signal>> _signals = new Dictionary<string, Dictionary<string, Signal>>();
         private readonly Dictionary<Signal, string> _names = new Dictionary<Signal, string>();
+        private readonly Action<string> _output;
 
-        /// <summary>Raised with "MODULE.SIGNAL = value" each time an output is set.</summary>
-        public event Action<string> Output;
-
-        public ControlSystem()
+        /// <summary>Loads the modules; output gets "MODULE.SIGNAL = value" each time an output is set.</summary>
+        public ControlSystem(Action<string> output)
         {
+            _output = output;
             Load("SYSTEM", new CrestronModuleClass_WELRATRA_SYSTEM_ENGINE_V2_1("SYSTEM", "S-1", CrestronStringEncoding.eEncodingASCII));
             Load("DEVICE", new CrestronModuleClass_WELRATRA_DEVICE_ENGINE_V2_1("DEVICE", "S-2", CrestronStringEncoding.eEncodingASCII));
             Load("GROUPING", new CrestronModuleClass_WELRATRA_GROUPING_ENGINE_V2_1("GROUPING", "S-3", CrestronStringEncoding.eEncodingASCII));
@@ -52,8 +52,7 @@ namespace Welratra.Example
 
         private void Report(Signal signal)
         {
-            Action<string> output = Output;
-            if (output != null) output(_names[signal] + " = " + Value(signal));
+            _output(_names[signal] + " = " + Value(signal));
         }
 
         private static string Value(Signal signal)

@@ -7,8 +7,7 @@ namespace Welratra.Example
     {
         public static void Main(string[] args)
         {
-            var system = new ControlSystem();
-            system.Output += Console.WriteLine;
+            var system = new ControlSystem(Console.WriteLine);
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             {

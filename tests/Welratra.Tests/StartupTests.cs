@@ -15,7 +15,13 @@ namespace Welratra.Tests
         [Fact]
         public void Job01_StartUp_DiscoversBuildsAndConnectsTheGroups()
         {
-            Assert.Equal("1", _system.Out("SYSTEM", "SYSTEMCOMPLETE_FB"));
+            string[] feedback = { "SYSTEM.BUSY_FB = 1", "SYSTEM.DISCOVERINGGROUPS_FB = 1", "SYSTEM.DISCOVERINGGROUPS_FB = 0", "SYSTEM.GETTINGFAVORITES_FB = 1", "SYSTEM.GETTINGFAVORITES_FB = 0", "SYSTEM.SYSTEMCOMPLETE_FB = 1" };
+            int at = -1;
+            foreach (string line in feedback)
+            {
+                at = _system.StartupOutputs.IndexOf(line, at + 1);
+                Assert.True(at >= 0, line + " did not follow");
+            }
             Assert.Equal("0", _system.Out("SYSTEM", "BUSY_FB"));
             Assert.Equal(new[] { "Living Room", "Office", "Patio", "Den" }, CallaTo.SystemManager.StaticGroupDictionary.Keys.Take(4));
             Assert.All(CallaTo.SystemManager.StaticGroupDictionary.Values, c => Assert.True(c.deviceConnectionInstance.WebSocket.Connected));

@@ -19,6 +19,7 @@ namespace Welratra.Tests
         public readonly ControlSystem System;
         public readonly CallaTo.JoinUI JoinUI;
         public readonly List<string> Outputs = new List<string>();
+        public readonly List<string> StartupOutputs;
         private readonly StringWriter _console = new StringWriter();
         private readonly TextWriter _synchronizedConsole;
 
@@ -30,10 +31,10 @@ namespace Welratra.Tests
             Household = new Household(Path.Combine(AppContext.BaseDirectory, "household.json"));
             Household.Start();
             JoinUI = new CallaTo.JoinUI(); // a caller of the library's join-level interface, made before the system starts
-            System = new ControlSystem();
-            System.Output += line => { lock (Outputs) Outputs.Add(line); };
+            System = new ControlSystem(line => { lock (Outputs) Outputs.Add(line); });
             Assert.True(WaitFor(() => Out("SYSTEM", "SYSTEMCOMPLETE_FB") == "1", 40000), "the system did not complete its start-up");
             Assert.True(WaitFor(() => SystemManagerConnected(), 20000), "the groups did not connect");
+            StartupOutputs = TakeOutputs();
         }
 
         private static bool SystemManagerConnected()
