@@ -166,8 +166,8 @@ namespace CallaTo
                     if (!paramResend)
                         resend = false;
 
-                    Connection.Send(withdrawn.Command);
                     _queueTimer.Reset(500); //some wait time, then if there is no timely response - worry about the next command in the queue
+                    Connection.Send(withdrawn.Command);
                     Logger.PrintLine(GroupName + " - DataManager. Sent Message From Queue.");
                 }
             }

@@ -3,7 +3,7 @@ namespace CallaTo
     public class PlaybackMetadataMessageStructure
     {
         public PlaybackMetadataMessageStructure() { }
-        public class Service
+        public class Named
         {
             public string name { get; set; }
         }
@@ -11,24 +11,14 @@ namespace CallaTo
         public class Container
         {
             public string name { get; set; }
-            public Service service { get; set; }
-        }
-
-        public class Artist
-        {
-            public string name { get; set; }
-        }
-
-        public class Album
-        {
-            public string name { get; set; }
+            public Named service { get; set; }
         }
 
         public class Track
         {
             public string name { get; set; }
-            public Artist artist { get; set; }
-            public Album album { get; set; }
+            public Named artist { get; set; }
+            public Named album { get; set; }
             public string imageUrl { get; set; }
             public int durationMillis { get; set; }
         }
