@@ -346,9 +346,9 @@ namespace CallaTo
         CTimer _subscribeToAVTransportLastChangeTimer;
         HttpServer _httpServer;
         Int32 _serverPort;
-        HttpClient _httpClient;
-        HttpClientRequest _httpRequest;
-        HttpHeader _httpHeader;
+        [ThreadStatic] static HttpClient _httpClient; // each thread builds its own request: events and HTTP answers arrive on different threads
+        [ThreadStatic] static HttpClientRequest _httpRequest;
+        [ThreadStatic] static HttpHeader _httpHeader;
         CTimer _reconnectTimer;
         String _favoriteTarget;
         Boolean _favoriteIsPlaylistOrAlbum;
