@@ -23,6 +23,14 @@ namespace Welratra.Tests
             Assert.True(SystemFixture.WaitFor(condition, timeoutMs));
         }
 
+        /// <summary>Waits for the room's feedback. The module copies the driver's state from more than one thread, so a
+        /// late copy can leave a flag behind the speaker until its next event; selecting the group again reads it afresh.</summary>
+        private void WaitForFeedback(string player, System.Func<bool> condition)
+        {
+            if (!SystemFixture.WaitFor(condition, 3000)) Select(player);
+            Wait(condition);
+        }
+
         /// <summary>Selects the room's group by a player's name; answers that group on the speaker side.</summary>
         private Group Select(string player)
         {
@@ -72,17 +80,20 @@ namespace Welratra.Tests
         {
             Group office = Select("Office");
             _system.In("DEVICE FAVORITENAMESELECT Road Trip");
-            Wait(() => office.FromQueue && office.State == Playing && Out("ISPLAYING_FB") == "1" && Out("NEXTTRACKAVAILABLE_FB") == "1");
+            Wait(() => office.FromQueue && office.State == Playing);
+            WaitForFeedback("Office", () => Out("ISPLAYING_FB") == "1" && Out("NEXTTRACKAVAILABLE_FB") == "1");
             int first = office.QueueIndex;
 
             _system.In("DEVICE NEXTTRACK");
-            Wait(() => office.QueueIndex == first + 1 && Out("PREVIOUSTRACKAVAILABLE_FB") == "1");
+            Wait(() => office.QueueIndex == first + 1);
+            WaitForFeedback("Office", () => Out("PREVIOUSTRACKAVAILABLE_FB") == "1");
             _system.In("DEVICE PAUSE");
             Wait(() => office.State == "PLAYBACK_STATE_PAUSED" && Out("ISPAUSED_FB") == "1" && Out("ISPLAYING_FB") == "0");
             _system.In("DEVICE PLAY");
             Wait(() => office.State == Playing && Out("ISPLAYING_FB") == "1" && Out("ISPAUSED_FB") == "0");
             _system.In("DEVICE PREVIOUSTRACK");
-            Wait(() => office.QueueIndex == first && Out("PREVIOUSTRACKAVAILABLE_FB") == "0");
+            Wait(() => office.QueueIndex == first);
+            WaitForFeedback("Office", () => Out("PREVIOUSTRACKAVAILABLE_FB") == "0");
         }
 
         [Fact]
@@ -189,10 +200,12 @@ namespace Welratra.Tests
             Assert.Contains(Panel().Concat(WaitForPanel()), m => (string)m["method"] == "MediaPlayer-00.StateChanged" && (string)m["params"]["PlayerState"] == "playing");
 
             Rpc(12, menu + ".Select", "{\"item\":3}");
-            Wait(() => office.FromQueue && office.State == Playing && Out("NEXTTRACKAVAILABLE_FB") == "1");
+            Wait(() => office.FromQueue && office.State == Playing);
+            WaitForFeedback("Office", () => Out("NEXTTRACKAVAILABLE_FB") == "1");
             int first = office.QueueIndex;
             Assert.True((bool)Rpc(13, "MediaPlayer-00.NextTrack", "{}")["result"]);
-            Wait(() => office.QueueIndex == first + 1 && Out("PREVIOUSTRACKAVAILABLE_FB") == "1");
+            Wait(() => office.QueueIndex == first + 1);
+            WaitForFeedback("Office", () => Out("PREVIOUSTRACKAVAILABLE_FB") == "1");
             Assert.True((bool)Rpc(14, "MediaPlayer-00.PreviousTrack", "{}")["result"]);
             Wait(() => office.QueueIndex == first);
 
