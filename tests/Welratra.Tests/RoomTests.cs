@@ -66,8 +66,9 @@ namespace Welratra.Tests
             _system.In("DEVICE SELECTGROUP[" + patio + "]");
             Wait(() => Out("SELECTEDGROUPNAME") == "\"Patio\"" && Out("SELECTEDGROUP_FB") == patio.ToString() && Out("ISFIXED_FB") == "1");
 
+            int livingRoom = Enumerable.Range(1, 4).First(i => Out("GROUPNAMES[" + i + "]") == "\"Living Room + Kitchen\"");
             _system.In("DEVICE GROUPNAMESELECT Kitchen");
-            Wait(() => Out("SELECTEDGROUPNAME") == "\"Living Room + Kitchen\"");
+            Wait(() => Out("SELECTEDGROUPNAME") == "\"Living Room + Kitchen\"" && Out("SELECTEDGROUP_FB") == livingRoom.ToString());
 
             _system.In("DEVICE GROUPSELECT 9");
             _system.In("DEVICE SELECTGROUP[9]");

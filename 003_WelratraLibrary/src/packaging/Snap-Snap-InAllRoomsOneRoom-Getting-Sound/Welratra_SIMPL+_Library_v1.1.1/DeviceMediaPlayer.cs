@@ -790,7 +790,6 @@ namespace CallaTo
 
         public void SetPlayer(int grouptoselect)
         {
-            SelectedGroup = grouptoselect;
             try
             {
                 _updateDeviceInstanceLock.Enter();
@@ -799,6 +798,7 @@ namespace CallaTo
                 DeviceControl selectedDevice = SystemManager.GetDynamicGroupDeviceControl(ListOfGroupNames[grouptoselect - 1]);
                 if (selectedDevice != null)
                 {
+                    SelectedGroup = grouptoselect;
                     DeviceInstance = selectedDevice.deviceDriverInstance;
                     GetGroupInfo();
                     GetPlaybackMetadata();
@@ -835,6 +835,7 @@ namespace CallaTo
                         if (selectedDevice != null)
                         {
                             GroupName = selectedDevice.deviceDriverInstance.GroupName;
+                            SelectedGroup = Array.IndexOf(ListOfGroupNames, GroupName) + 1;
                             if (DeviceInstance != null && DeviceInstance != selectedDevice.deviceDriverInstance)
                                 DeviceInstance.ClearCommandQueue();
 

@@ -918,8 +918,6 @@ namespace CallaTo
 
         public void SetPlayer(int grouptoselect)
         {
-            SelectedGroup = grouptoselect;
-
             UnsubscribeToEvents();
 
             if(DeviceInstance != null) DeviceInstance.ClearCommandQueue();
@@ -928,6 +926,8 @@ namespace CallaTo
 
             if (deviceControlTemp != null)
             {
+                SelectedGroup = grouptoselect;
+
                 DeviceInstance = deviceControlTemp.deviceDriverInstance;
 
                 GetGroupInfo();
@@ -1005,6 +1005,8 @@ namespace CallaTo
                     if (deviceControl != null)
                     {
                         GroupName = deviceControl.deviceDriverInstance.GroupName;
+
+                        SelectedGroup = Array.IndexOf(ListOfGroupNames, GroupName) + 1;
 
                         if (DeviceInstance != null && DeviceInstance != deviceControl.deviceDriverInstance) DeviceInstance.ClearCommandQueue();
 
