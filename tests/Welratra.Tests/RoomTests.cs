@@ -31,6 +31,12 @@ namespace Welratra.Tests
             Wait(condition);
         }
 
+        /// <summary>The number of a group in the room's GROUPNAMES list, from 1.</summary>
+        private int GroupNumber(string group)
+        {
+            return Enumerable.Range(1, 4).First(i => Out("GROUPNAMES[" + i + "]") == "\"" + group + "\"");
+        }
+
         /// <summary>Selects the room's group by a player's name; answers that group on the speaker side.</summary>
         private Group Select(string player)
         {
@@ -57,16 +63,16 @@ namespace Welratra.Tests
         [Fact]
         public void Job04_SelectGroup_ByNumberButtonOrPlayerName()
         {
-            int office = Enumerable.Range(1, 4).First(i => Out("GROUPNAMES[" + i + "]") == "\"Office\"");
+            int office = GroupNumber("Office");
             _system.In("DEVICE GROUPSELECT " + office);
             Wait(() => Out("SELECTEDGROUPNAME") == "\"Office\"" && Out("SELECTEDGROUP_FB") == office.ToString());
             Wait(() => Out("VOLUME_LEVEL_FB") == _system.Household.Group("Office").Volume.ToString());
 
-            int patio = Enumerable.Range(1, 4).First(i => Out("GROUPNAMES[" + i + "]") == "\"Patio\"");
+            int patio = GroupNumber("Patio");
             _system.In("DEVICE SELECTGROUP[" + patio + "]");
             Wait(() => Out("SELECTEDGROUPNAME") == "\"Patio\"" && Out("SELECTEDGROUP_FB") == patio.ToString() && Out("ISFIXED_FB") == "1");
 
-            int livingRoom = Enumerable.Range(1, 4).First(i => Out("GROUPNAMES[" + i + "]") == "\"Living Room + Kitchen\"");
+            int livingRoom = GroupNumber("Living Room + Kitchen");
             _system.In("DEVICE GROUPNAMESELECT Kitchen");
             Wait(() => Out("SELECTEDGROUPNAME") == "\"Living Room + Kitchen\"" && Out("SELECTEDGROUP_FB") == livingRoom.ToString());
 
