@@ -265,6 +265,10 @@ namespace Welratra.Tests
             Wait(() => group.State == "PLAYBACK_STATE_PAUSED" && join.IsPaused == "True");
             join.SetPlayerByName("Den");
             Assert.Equal("Den", join.GroupName);
+            int den = System.Array.IndexOf(join.ListOfGroupNames, "Den") + 1;
+            Assert.Equal(den, join.SelectedGroup);
+            Record.Exception(() => join.SetPlayer(9)); // there is no group 9: nothing is selected
+            Assert.Equal(den, join.SelectedGroup);
         }
 
         [Fact]
