@@ -25,6 +25,9 @@ namespace Welratra.Tests
 
         public SystemFixture()
         {
+            // The test thread and the stand-ins' blocking sends hold pool threads; on two cores the pool then adds
+            // threads only about twice a second, and an answer held that long makes the library's 500 ms timer resend.
+            ThreadPool.SetMinThreads(32, 32);
             Environment.SetEnvironmentVariable("CRESTRON_HOSTS", "legato.radiotime.com=127.0.0.1:1480");
             _synchronizedConsole = TextWriter.Synchronized(_console);
             Console.SetOut(_synchronizedConsole);
