@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.WebSockets;
@@ -129,9 +130,10 @@ namespace Welratra.Tests
             using (var peer = new WebSocketPeer())
             {
                 var answers = new BlockingCollection<string>();
+                var secondAnswers = new BlockingCollection<string>();
                 DeviceDataManager manager = peer.Connect();
                 manager.HandleOutgoingMessage(new MessageRequestStructure(answers.Add, "[{\"command\":\"first\"},{}]"));
-                manager.HandleOutgoingMessage(new MessageRequestStructure(answers.Add, "[{\"command\":\"second\"},{}]"));
+                manager.HandleOutgoingMessage(new MessageRequestStructure(secondAnswers.Add, "[{\"command\":\"second\"},{}]"));
 
                 Assert.Contains("first", peer.Next());
                 Assert.Null(peer.Next(300));
@@ -139,24 +141,53 @@ namespace Welratra.Tests
                 Assert.Contains("second", peer.Next());
                 Assert.True(answers.TryTake(out string answer, 2000));
                 Assert.Contains("\"response\":\"first\"", answer);
+                peer.Send("[{\"response\":\"second\",\"type\":\"none\"},{}]");
+                Assert.True(secondAnswers.TryTake(out answer, 2000));
+                Assert.Contains("\"response\":\"second\"", answer);
+                Assert.Empty(answers);
             }
         }
 
         [Fact]
         public void CommandQueue_WithoutAnswer_ResendsOnceThenDrops()
         {
+            TextWriter errorLog = Console.Error;
+            var errors = new StringWriter();
             using (var peer = new WebSocketPeer())
             {
                 DeviceDataManager manager = peer.Connect();
+                var secondAnswers = new BlockingCollection<string>();
                 manager.HandleOutgoingMessage(new MessageRequestStructure(s => { }, "[{\"command\":\"first\"},{}]"));
-                manager.HandleOutgoingMessage(new MessageRequestStructure(s => { }, "[{\"command\":\"second\"},{}]"));
+                manager.HandleOutgoingMessage(new MessageRequestStructure(secondAnswers.Add, "[{\"command\":\"second\"},{}]"));
+                manager.HandleOutgoingMessage(new MessageRequestStructure(s => { }, "[{\"command\":\"third\"},{}]"));
 
                 Assert.Contains("first", peer.Next());
                 Assert.Contains("first", peer.Next());
                 Assert.Contains("second", peer.Next());
-                Assert.Contains("second", peer.Next());
+                peer.Send("[{\"response\":\"second\",\"type\":\"none\"},{}]");
+                Assert.True(secondAnswers.TryTake(out string answer, 2000)); // the answer after a dropped command is the next one's
+                Assert.Contains("third", peer.Next());
+                Assert.Contains("third", peer.Next());
                 Assert.Null(peer.Next(1200));
                 Assert.Empty(manager.SendQueue);
+
+                // The speaker regroups while a command waits for its answer: the queue is cleared, and the timer runs out once more.
+                manager.DeviceInstance = new DeviceDriver { GroupName = "Unit", DataManager = manager };
+                Console.SetError(errors);
+                try
+                {
+                    manager.HandleOutgoingMessage(new MessageRequestStructure(s => { }, "[{\"command\":\"fourth\"},{}]"));
+                    Assert.Contains("fourth", peer.Next());
+                    Assert.Contains("fourth", peer.Next());
+                    peer.Send("[{\"type\":\"groupCoordinatorChanged\"},{\"groupStatus\":\"GROUP_STATUS_MOVED\"}]");
+                    Assert.Null(peer.Next(1200));
+                }
+                finally
+                {
+                    Console.SetError(errorLog);
+                }
+                Assert.Empty(manager.SendQueue);
+                Assert.DoesNotContain("InvalidOperationException", errors.ToString());
             }
         }
 

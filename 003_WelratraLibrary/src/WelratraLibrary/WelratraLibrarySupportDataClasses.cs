@@ -112,7 +112,8 @@ namespace CallaTo
                 try
                 {
                     _sendQueueLock.Enter();
-                    SendQueue.Dequeue();
+                    if (SendQueue.Count > 0)
+                        SendQueue.Dequeue();
                     resend = false;
                 }
                 finally
@@ -151,6 +152,7 @@ namespace CallaTo
                 if (SendQueue.Count > 0)
                 {
                     withdrawn = SendQueue.Peek();
+                    ResponseCallback = withdrawn.ResponseCallback;
                     send = true;
                 }
             }
@@ -238,8 +240,7 @@ namespace CallaTo
                         _sendQueueLock.Enter();
                         if (SendQueue.Count > 0)
                         {
-                            var queuehead = SendQueue.Dequeue();
-                            ResponseCallback = queuehead.ResponseCallback;
+                            SendQueue.Dequeue();
                             //We just ate a response for *something* aka. we have to get rid of the ABILITY to receive that response from the system, so we have to dequeue it first, and then we can handle the response
                             QueueHandler(false); //after the current response is handled, lets go send off the next command in the queue
                         }
