@@ -43,6 +43,7 @@ namespace Welratra.Speaker
         public string groupWith;
         public bool fixedVolume;
         public int volume;
+        public string satellite; // the UUID of a bonded satellite: an invisible member of the speaker's group
     }
 
     public class HouseholdConfig
@@ -62,6 +63,7 @@ namespace Welratra.Speaker
         public string Uuid;
         public bool FixedVolume;
         public int Volume;
+        public string Satellite;
         public Group Group;
         public string Location { get { return "http://" + Address + ":1400/xml/device_description.xml"; } }
         public string BaseUrl { get { return "http://" + Address + ":1400"; } }
@@ -135,7 +137,7 @@ namespace Welratra.Speaker
         {
             Config = JsonConvert.DeserializeObject<HouseholdConfig>(File.ReadAllText(path));
             foreach (SpeakerConfig s in Config.speakers)
-                Players.Add(new Player { Name = s.name, Address = s.address, Uuid = s.uuid, FixedVolume = s.fixedVolume, Volume = s.volume });
+                Players.Add(new Player { Name = s.name, Address = s.address, Uuid = s.uuid, FixedVolume = s.fixedVolume, Volume = s.volume, Satellite = s.satellite });
             foreach (SpeakerConfig s in Config.speakers)
             {
                 Player player = Player(s.name);

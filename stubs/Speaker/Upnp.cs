@@ -313,7 +313,9 @@ namespace Welratra.Speaker
         {
             var state = new XElement("ZoneGroupState", new XElement("ZoneGroups", Groups.Select(g => new XElement("ZoneGroup",
                 new XAttribute("Coordinator", g.Coordinator.Uuid), new XAttribute("ID", g.Id),
-                g.Members.Select(m => new XElement("ZoneGroupMember", new XAttribute("UUID", m.Uuid), new XAttribute("Location", m.Location), new XAttribute("ZoneName", m.Name)))))));
+                g.Members.Select(m => new XElement("ZoneGroupMember", new XAttribute("UUID", m.Uuid), new XAttribute("Location", m.Location), new XAttribute("ZoneName", m.Name))),
+                g.Members.Where(m => m.Satellite != null).Select(m => new XElement("ZoneGroupMember", new XAttribute("UUID", m.Satellite), new XAttribute("Location", m.Location),
+                    new XAttribute("ZoneName", m.Name), new XAttribute("Invisible", "1")))))));
             var properties = new XElement(Event + "propertyset", new XAttribute(XNamespace.Xmlns + "e", Event),
                 new XElement(Event + "property", new XElement("ZoneGroupState", state.ToString(SaveOptions.DisableFormatting))));
             if (initial) properties.Add(new XElement(Event + "property", new XElement("ThirdPartyMediaServersX", "")));

@@ -723,7 +723,7 @@ namespace CallaTo
                 groupResult.GroupId = zoneXml.Attribute("ID").Value;
                 groupResult.HouseholdId = SystemManager.HouseholdId;
 
-                foreach (var xElement in zone)
+                foreach (var xElement in validZones)
                 {
 
                     WelratraPlayer tempPlayer = new WelratraPlayer()
