@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using CallaTo;
 using Newtonsoft.Json.Linq;
 using Welratra.Speaker;
@@ -263,12 +264,29 @@ namespace Welratra.Tests
             Assert.Equal("So What", join.FavoriteName);
             join.Pause();
             Wait(() => group.State == "PLAYBACK_STATE_PAUSED" && join.IsPaused == "True");
+            int favoriteShown = 0;
+            join.FavoriteInfoUpdate = () => favoriteShown++;
+            join.PlayFavoriteByName("No such favorite"); // not found: the favorite played before is not played again
+            Assert.Equal(0, favoriteShown);
+
+            join.SetGroupByName("Office");
+            join.SetGroupByName("Office");
+            join.SetPlayerByName("Den");
             join.SetPlayerByName("Den");
             Assert.Equal("Den", join.GroupName);
             int den = System.Array.IndexOf(join.ListOfGroupNames, "Den") + 1;
             Assert.Equal(den, join.SelectedGroup);
             Record.Exception(() => join.SetPlayer(9)); // there is no group 9: nothing is selected
             Assert.Equal(den, join.SelectedGroup);
+            Assert.Equal(0, Handlers(SystemManager.GetStaticGroupDeviceControl("Office").deviceDriverInstance, join));
+            Assert.Equal(1, Handlers(SystemManager.GetStaticGroupDeviceControl("Den").deviceDriverInstance, join));
+        }
+
+        /// <summary>How many of the driver's volume event handlers belong to the caller.</summary>
+        private static int Handlers(DeviceDriver driver, object caller)
+        {
+            var handlers = (System.Delegate)typeof(DeviceDriver).GetField("_groupVolumeChangeEvent", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(driver);
+            return handlers == null ? 0 : handlers.GetInvocationList().Count(h => h.Target == caller);
         }
 
         [Fact]
@@ -310,6 +328,20 @@ namespace Welratra.Tests
             join.NextTrack();
             join.PreviousTrack();
             Assert.Equal("", join.DeviceInstance.PlaybackError);
+        }
+
+        [Fact]
+        public void Rules_JoinUI_WithoutAGroupIgnoresFavorites_AndAPositionPastTheEndFillsTheGauge()
+        {
+            var join = new JoinUI();
+            join.PlayFavorite(1);
+            join.PlayFavoriteByName("So What");
+            Assert.Null(join.FavoriteName);
+
+            join.DeviceInstance = new DeviceDriver { NowPlayingTrackPositionMilliseconds = 20000 };
+            join.NowPlayingTrackLengthSeconds = 10; // the track changed before its metadata came
+            join.GetPlaybackStatus();
+            Assert.Equal(65535, join.NowPlayingTrackPositionGauge);
         }
 
         [Fact]

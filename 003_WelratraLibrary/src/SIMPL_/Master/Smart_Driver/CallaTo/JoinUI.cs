@@ -265,7 +265,7 @@ namespace CallaTo
 
                 NowPlayingTrackPositionString = (DeviceInstance.NowPlayingTrackPositionMilliseconds / 1000).ToString();
 
-                NowPlayingTrackPositionGauge = Convert.ToUInt16(65535 / NowPlayingTrackLengthSeconds * NowPlayingTrackPositionSeconds);
+                NowPlayingTrackPositionGauge = Convert.ToUInt16(Math.Min(65535, 65535 / NowPlayingTrackLengthSeconds * NowPlayingTrackPositionSeconds));
             }
             else
             {
@@ -918,8 +918,6 @@ namespace CallaTo
 
         public void SetPlayer(int grouptoselect)
         {
-            UnsubscribeToEvents();
-
             if(DeviceInstance != null) DeviceInstance.ClearCommandQueue();
 
             DeviceControl deviceControlTemp = SystemManager.GetDynamicGroupDeviceControl(ListOfGroupNames[grouptoselect - 1]);
@@ -927,6 +925,8 @@ namespace CallaTo
             if (deviceControlTemp != null)
             {
                 SelectedGroup = grouptoselect;
+
+                UnsubscribeToEvents();
 
                 DeviceInstance = deviceControlTemp.deviceDriverInstance;
 
@@ -944,6 +944,8 @@ namespace CallaTo
 
         public void SetGroupByName(string paramGroupName)
         {
+            UnsubscribeToEvents();
+
             if (DeviceInstance != null) DeviceInstance.ClearCommandQueue();
             
             bool SetSuccess = false;
@@ -1010,7 +1012,7 @@ namespace CallaTo
 
                         if (DeviceInstance != null && DeviceInstance != deviceControl.deviceDriverInstance) DeviceInstance.ClearCommandQueue();
 
-                        if (DeviceInstance != deviceControl.deviceDriverInstance) UnsubscribeToEvents();
+                        UnsubscribeToEvents();
 
                         DeviceInstance = deviceControl.deviceDriverInstance;
 
@@ -1047,6 +1049,8 @@ namespace CallaTo
 
         public void PlayFavorite(int favoriteselected)
         {
+            if (DeviceInstance == null) return;
+
             SelectedFavorite = favoriteselected;
 
             FavoriteInstance = SystemManager.FavoritesList[favoriteselected - 1];
@@ -1060,8 +1064,12 @@ namespace CallaTo
 
         public void PlayFavoriteByName(string favoritetoselect)
         {
+            if (DeviceInstance == null) return;
+
             if (SystemManager.FavoritesList != null)
             {
+                FavoriteInstance = null;
+
                 foreach (WelratraItem item in SystemManager.FavoritesList)
                 {
                     if (item.DIDL.Title.Contains(favoritetoselect))
