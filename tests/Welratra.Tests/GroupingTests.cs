@@ -124,6 +124,24 @@ namespace Welratra.Tests
         }
 
         [Fact]
+        public void Rules_AnUnreachablePlayer_IsLoggedWithoutAnAnswer()
+        {
+            var grouping = new GroupingUI { DeviceInstance = new DeviceDriver { GroupName = "Unit" } };
+            _system.TakeConsole();
+            SystemManager.LoggingEnabled = true;
+            try
+            {
+                grouping.RemovePlayerFromGroup("http://127.0.0.1:9/xml/device_description.xml");
+                string console = "";
+                Wait(() => (console += _system.TakeConsole()).Contains("UnitGrouping UI - Data Received: "));
+            }
+            finally
+            {
+                SystemManager.LoggingEnabled = false;
+            }
+        }
+
+        [Fact]
         public void Rules_PlayerNameColumns_ForOneToMoreThanThreePlayers()
         {
             Household household = _system.Household;

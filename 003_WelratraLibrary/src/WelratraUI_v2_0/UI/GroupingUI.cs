@@ -664,7 +664,7 @@ namespace CallaTo
             Logger.PrintLine("");
             Logger.PrintLine(DeviceInstance.GroupName + "Grouping UI - HttpResponse Callback.");
             Logger.PrintLine(DeviceInstance.GroupName + "Grouping UI - Status: " + error.ToString());
-            Logger.PrintLine(DeviceInstance.GroupName + "Grouping UI - Data Received: " + response.ContentString);
+            Logger.PrintLine(DeviceInstance.GroupName + "Grouping UI - Data Received: " + (response != null ? response.ContentString : ""));
         }
         #endregion
     }
