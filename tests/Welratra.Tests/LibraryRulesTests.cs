@@ -191,6 +191,17 @@ namespace Welratra.Tests
             }
         }
 
+        [Fact]
+        public void MediaPlayer_SendsEachPropertyWithItsOwnValue()
+        {
+            var player = new DeviceMediaPlayer { TrackSec = 300, ElapsedSec = 12, PlayerIcon = 2, AlbumArtUrl = "http://art.example/a.jpg", PlayerState = "playing" };
+            IDictionary<string, object> sent = null;
+            player.StateChanged += (s, e) => sent = e;
+            player.SetStateChangedEventforAllProperties();
+            player.TriggerStateChangedEvent();
+            Assert.Equal(new object[] { "http://art.example/a.jpg", 300, 12, "playing", 2 }, new[] { "AlbumArtUrl", "TrackSec", "ElapsedSec", "PlayerState", "PlayerIcon" }.Select(p => sent[p]));
+        }
+
         /// <summary>A plain WebSocket peer on loopback that records what the library sends.</summary>
         private sealed class WebSocketPeer : IDisposable
         {

@@ -323,7 +323,7 @@ namespace CallaTo
                     NowPlayingTrackPositionMilliseconds = DeviceInstance.NowPlayingTrackPositionMilliseconds;
                     NowPlayingTrackPositionSeconds = Convert.ToUInt16(DeviceInstance.NowPlayingTrackPositionMilliseconds/1000);
                     NowPlayingTrackPositionString = (DeviceInstance.NowPlayingTrackPositionMilliseconds/1000).ToString();
-                    NowPlayingTrackPositionGauge = Convert.ToUInt16((65535 / NowPlayingTrackLengthSeconds) * NowPlayingTrackPositionSeconds);
+                    NowPlayingTrackPositionGauge = Convert.ToUInt16(Math.Min(65535, (65535 / NowPlayingTrackLengthSeconds) * NowPlayingTrackPositionSeconds));
 
                     _elapsedSec = NowPlayingTrackPositionSeconds;
                     TrackSec = Convert.ToUInt16(DeviceInstance.NowPlayingTrackLengthMilliseconds / 1000);
@@ -794,11 +794,11 @@ namespace CallaTo
             {
                 _updateDeviceInstanceLock.Enter();
 
-                UnsubscribeToEvents();
                 DeviceControl selectedDevice = SystemManager.GetDynamicGroupDeviceControl(ListOfGroupNames[grouptoselect - 1]);
                 if (selectedDevice != null)
                 {
                     SelectedGroup = grouptoselect;
+                    UnsubscribeToEvents();
                     DeviceInstance = selectedDevice.deviceDriverInstance;
                     GetGroupInfo();
                     GetPlaybackMetadata();
@@ -845,7 +845,7 @@ namespace CallaTo
 
                             GetGroupInfo();
 
-                            LaunchURI = "welratra://x-callback-url/navigate/browse/favorites?roomName=" + Uri.EscapeUriString(DefaultPlayerName);
+                            LaunchURI = "welratra://x-callback-url/navigate/browse/favorites?roomName=" + Uri.EscapeDataString(DefaultPlayerName);
                             Logger.PrintLine("+++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++");
                             Logger.PrintLine(DefaultPlayerName + " - " + GroupName + " -  LaunchURI: " + LaunchURI);
 
@@ -873,6 +873,7 @@ namespace CallaTo
         }
         public void PlayFavorite(int favoriteselected)
         {
+            if (DeviceInstance == null) return;
             SelectedFavorite = favoriteselected;
             FavoriteInstance = SystemManager.FavoritesList[favoriteselected-1];
             GetFavoriteInfo();
@@ -896,6 +897,7 @@ namespace CallaTo
 
         public void PlayFavoriteByName(string favoritetoselect)
         {
+            if (DeviceInstance == null) return;
             if (SystemManager.FavoritesList != null)
             {
                 WelratraItem matchedFavorite = null;
@@ -913,6 +915,7 @@ namespace CallaTo
                     TriggerBusyEvent("Playing Favorite");
                     StreamState = "Buffering...";
                     TriggerBusyEvent(1, 30);
+                    BufferingMessageTimer.Reset(10000);
                     TriggerStateChangedEvent();
 
                     DeviceInstance.PlayFavorite(FavoriteInstance);
@@ -1005,6 +1008,7 @@ namespace CallaTo
             StatusMsg = new MediaPlayerStatusMsg();
             StatusMsg.textForItems = new String[5];
             Busy = new MediaPlayerBusy();
+            Rating = new MediaPlayerRating();
             TextLines = new string[5];
             MediaReady = true;
             string ip = CrestronEthernetHelper.GetEthernetParameter(CrestronEthernetHelper.ETHERNET_PARAMETER_TO_GET.GET_CURRENT_IP_ADDRESS, 0);
@@ -1225,19 +1229,19 @@ namespace CallaTo
             {
                 if (_mediaplayerDictionary.ContainsKey("AlbumArtUrl"))
                     _mediaplayerDictionary.Remove("AlbumArtUrl");
-                _mediaplayerDictionary.Add("AlbumArtUrl", TextLines);
+                _mediaplayerDictionary.Add("AlbumArtUrl", AlbumArtUrl);
             }
             using (new XLock(_mediaPlayerDictionarySync))
             {
                 if (_mediaplayerDictionary.ContainsKey("TrackSec"))
                     _mediaplayerDictionary.Remove("TrackSec");
-                _mediaplayerDictionary.Add("TrackSec", TextLines);
+                _mediaplayerDictionary.Add("TrackSec", TrackSec);
             }
             using (new XLock(_mediaPlayerDictionarySync))
             {
                 if (_mediaplayerDictionary.ContainsKey("ElapsedSec"))
                     _mediaplayerDictionary.Remove("ElapsedSec");
-                _mediaplayerDictionary.Add("ElapsedSec", TextLines);
+                _mediaplayerDictionary.Add("ElapsedSec", ElapsedSec);
             }
             using (new XLock(_mediaPlayerDictionarySync))
             {
@@ -1249,13 +1253,13 @@ namespace CallaTo
             {
                 if (_mediaplayerDictionary.ContainsKey("PlayerState"))
                     _mediaplayerDictionary.Remove("PlayerState");
-                _mediaplayerDictionary.Add("PlayerState", TextLines);
+                _mediaplayerDictionary.Add("PlayerState", PlayerState);
             }
             using (new XLock(_mediaPlayerDictionarySync))
             {
                 if (_mediaplayerDictionary.ContainsKey("PlayerIcon"))
                     _mediaplayerDictionary.Remove("PlayerIcon");
-                _mediaplayerDictionary.Add("PlayerIcon", TextLines);
+                _mediaplayerDictionary.Add("PlayerIcon", PlayerIcon);
             }
         }
 
@@ -1364,10 +1368,10 @@ namespace CallaTo
                 if (DeviceInstance.IsPlaying)
                 {
                     DeviceInstance.Pause();
-                    return false;
+                    return true;
                 }
             }
-            return true; 
+            return false;
         }
         [Crestron.CRPC.CrpcMember("Stop")]
         public bool Stop()
