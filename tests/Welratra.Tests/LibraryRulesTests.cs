@@ -202,6 +202,14 @@ namespace Welratra.Tests
             Assert.Equal(new object[] { "http://art.example/a.jpg", 300, 12, "playing", 2 }, new[] { "AlbumArtUrl", "TrackSec", "ElapsedSec", "PlayerState", "PlayerIcon" }.Select(p => sent[p]));
         }
 
+        [Fact]
+        public void BrowseFavorites_KeepsEachRequestUnderItsOwnSequenceId()
+        {
+            var driver = new DeviceDriver { GroupName = "Unit" };
+            driver.BrowseFavorites("sid", 1, null, false);
+            driver.BrowseFavorites("sid", 2, null, false);
+        }
+
         /// <summary>A plain WebSocket peer on loopback that records what the library sends.</summary>
         private sealed class WebSocketPeer : IDisposable
         {

@@ -587,7 +587,7 @@ namespace CallaTo
 
            
 
-            if (Connection != null && Connection.WebSocket.Connected == false)
+            if (Connection == null || Connection.WebSocket.Connected == false)
             {
                 _initialConnectionTimer.Reset(3000);
             }
@@ -1389,7 +1389,7 @@ namespace CallaTo
             browse_Request.requestor = requestorUI;
             if (browseClear)
                 browseCommandsSent.Clear();
-            browseCommandsSent.Add(sequenceID.ToString(), browse_Request);
+            browseCommandsSent.Add(sequenceIDIN.ToString(), browse_Request);
 
             SystemManager.GetFavorites();
         }
@@ -1687,7 +1687,7 @@ namespace CallaTo
 
                     if (metadata.nextItem.track.imageUrl != null && metadata.nextItem.track.imageUrl.Length < 250)
                     {
-                        String temp = "http://" + SystemManager.ControllerIpAddress + "/Default_Cover_Art.jpg";
+                        String temp = (metadata.nextItem.track.imageUrl ?? "http://" + SystemManager.ControllerIpAddress + "/Default_Cover_Art.jpg");
                         if (!NextItemImageURL.Equals(temp))
                             NextItemImageURL = temp;
                     }
@@ -2403,7 +2403,7 @@ namespace CallaTo
                                                     from = streamContent.IndexOf("|TITLE") + 6;
                                                     to = streamContent.IndexOf('|', from);
                                                     if (to < 0)
-                                                        to = streamContent.Length - 1;
+                                                        to = streamContent.Length;
                                                     string temp = streamContent.Substring(from, to - from);
                                                     temp = temp.Trim();
                                                     NowPlayingArtist = temp;
@@ -2413,7 +2413,7 @@ namespace CallaTo
                                                     from = streamContent.IndexOf("|ARTIST") + 7;
                                                     to = streamContent.IndexOf('|', from);
                                                     if (to < 0)
-                                                        to = streamContent.Length - 1;
+                                                        to = streamContent.Length;
                                                     string temp = streamContent.Substring(from, to - from);
                                                     temp = temp.Trim();
                                                     NowPlayingAlbum = temp;
