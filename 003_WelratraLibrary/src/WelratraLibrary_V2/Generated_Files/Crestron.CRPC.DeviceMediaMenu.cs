@@ -15,7 +15,7 @@ namespace CallaTo
 
         private static int _nameGenerator;
 
-        private readonly XLockObject _sync = new XLockObject();
+        private static readonly XLockObject _sync = new XLockObject();
         private readonly XLockObject _menuDictionarySync = new XLockObject();
         private readonly XLockObject _listSync = new XLockObject();
 
@@ -88,7 +88,7 @@ namespace CallaTo
 
             FindSupported = new String[] { "start" };
             FindDesired = "start";
-            string[] functions = new string[3];
+            string[] functions = new string[1];
             functions[0] = "QuickList";
             SetListSpecificFunctions(functions);
         }
