@@ -433,11 +433,11 @@ namespace CallaTo
        
         public void PrepareSend(string command)
         {
-            var responseCallback = new MessageRequestStructure(ResponseHandler, command);
+            var request = new MessageRequestStructure(ResponseHandler, command);
 
             Logger.PrintLine("Send Command");
             if (DataManager != null)
-                DataManager.HandleOutgoingMessage(responseCallback);
+                DataManager.HandleOutgoingMessage(request);
         }
 
         internal void ClearCommandQueue()
@@ -2492,7 +2492,7 @@ namespace CallaTo
                     var getMediaInfoResponse = body.Element(avt + "GetMediaInfoResponse");
                     if (getMediaInfoResponse != null)
                     {
-                        string uriMetaData = getMediaInfoResponse.Element("CurrentURI").Value ?? "";
+                        string currentURI = getMediaInfoResponse.Element("CurrentURI").Value ?? "";
                         string currentURIMetaData = "";
                         if (getMediaInfoResponse.Element("CurrentURIMetaData") != null)
                             currentURIMetaData = getMediaInfoResponse.Element("CurrentURIMetaData").Value ?? "";

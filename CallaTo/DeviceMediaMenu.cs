@@ -52,11 +52,9 @@ namespace CallaTo
 
             MaxReqItems = 100;
 
-            int i = 3;
-
             ListItemIcons = true;
 
-            FindSupported = new string[i];
+            FindSupported = new string[3];
             FindSupported[0] = "start";
             FindAvailable = true;
 
@@ -65,13 +63,13 @@ namespace CallaTo
             Busy.timeoutSec = 0;
         }
 
-        public void InitializeMenu(DeviceMediaPlayer MP1, DeviceDriver DD1)
+        public void InitializeMenu(DeviceMediaPlayer mediaPlayer, DeviceDriver deviceDriver)
         {
-            deviceDriverInstance = DD1;
+            deviceDriverInstance = deviceDriver;
 
-            MP = MP1;
+            MP = mediaPlayer;
 
-            MP1.UpdateFavoritesMenu(false);
+            mediaPlayer.UpdateFavoritesMenu(false);
 
             Level = 1;
             menuStack.Push(MP.Data.IDofRootMenu);

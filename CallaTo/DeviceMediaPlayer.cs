@@ -1011,7 +1011,6 @@ namespace CallaTo
             Rating = new MediaPlayerRating();
             TextLines = new string[5];
             MediaReady = true;
-            string ip = CrestronEthernetHelper.GetEthernetParameter(CrestronEthernetHelper.ETHERNET_PARAMETER_TO_GET.GET_CURRENT_IP_ADDRESS, 0);
 
             LaunchIconURL = "https://cdn.example/media/WELRATRA.png";
 

@@ -473,10 +473,10 @@ namespace CallaTo
         /// <param name="datastring"></param>
         public void ParseData(string datastring)
         {
-            string lineUrl = "";
-            string line2 = "";
-            string line3 = "";
-            string line5 = "";
+            string websocketUrl = "";
+            string householdId = "";
+            string groupId = "";
+            string groupName = "";
             bool coordinator = false;
 
             Logger.PrintLine("");
@@ -489,11 +489,11 @@ namespace CallaTo
             
                 if (line.Contains("WEBSOCK.SMARTSPEAKER.AUDIO: "))
                 {
-                    lineUrl = line.Substring(28);
+                    websocketUrl = line.Substring(28);
                 }
                 if (line.Contains("HOUSEHOLD.SMARTSPEAKER.AUDIO: "))
                 {
-                    line2 = line.Substring(30);
+                    householdId = line.Substring(30);
                                   
                 }
                 if (line.Contains("GROUPINFO.SMARTSPEAKER.AUDIO: "))
@@ -505,26 +505,26 @@ namespace CallaTo
                     {
                         if (str.Contains("gid="))
                         {
-                            line3 = str.Substring(5);
+                            groupId = str.Substring(5);
                         }
                         if (str.Contains("gname="))
                         {
-                            line5 = str.Substring(7);
-                            line5 = line5.Replace("\"", "");
+                            groupName = str.Substring(7);
+                            groupName = groupName.Replace("\"", "");
                         }
                     }
                 }            
             }
 
             #region Validation
-            if (string.IsNullOrEmpty(line5))
+            if (string.IsNullOrEmpty(groupName))
             {
                 Logger.PrintLine("");
                 Logger.PrintLine("Group Name Not Valid");
                 return;
             }
 
-            if (SystemManager.DiscoveryList.ContainsKey(line5))
+            if (SystemManager.DiscoveryList.ContainsKey(groupName))
             {
                 Logger.PrintLine("");
                 Logger.PrintLine("Group Already Exists.");
@@ -535,11 +535,11 @@ namespace CallaTo
             #region Add Group To DiscoveryList 
             WelratraGroup temp = new WelratraGroup();
             temp.IsNew = true;
-            temp.GroupName = line5;
-            temp.GroupId = line3;
-            temp.WebsocketUrl = lineUrl;
-            temp.HouseholdId = line2;
-            SystemManager.HouseholdId = line2;
+            temp.GroupName = groupName;
+            temp.GroupId = groupId;
+            temp.WebsocketUrl = websocketUrl;
+            temp.HouseholdId = householdId;
+            SystemManager.HouseholdId = householdId;
 
             SystemManager.DiscoveryList.Add(temp.GroupName, temp);
             Logger.PrintLine("Group Added.");
@@ -595,7 +595,7 @@ namespace CallaTo
                 subscribeToGroupTopologyTimer.Reset(3600000);
 
                 Logger.PrintLine("+++++++++++++++++++++++++++++WebsocketUrl++++++++++++++: " + websocketurl);
-                #region stmt
+                #region Addresses
                 string ip = websocketurl.Replace("wss://", "").Replace(":1443/websocket/api", "");
                 string crestronip = CrestronEthernetHelper.GetEthernetParameter(CrestronEthernetHelper.ETHERNET_PARAMETER_TO_GET.GET_CURRENT_IP_ADDRESS, 0);
                 #endregion
@@ -604,7 +604,7 @@ namespace CallaTo
                 SocketErrorCodes status = _tcpClient.ConnectToServer();
                 Logger.PrintLine("Connection Status: " + status);
 
-                #region stmt
+                #region Subscribe Request
                 string request =
                         "SUBSCRIBE /ZoneGroupTopology/Event HTTP/1.1\r\n" +
                         "HOST: " + ip + ":1400\r\n" +
@@ -640,8 +640,8 @@ namespace CallaTo
         /// <param name="bytesreceived"></param>
         public void TCPCallback(TCPClient client, int bytesreceived)
         {
-            byte[] outbuffer = client.IncomingDataBuffer;
-            string response = Encoding.UTF8.GetString(outbuffer, 0, outbuffer.Length);
+            byte[] inbuffer = client.IncomingDataBuffer;
+            string response = Encoding.UTF8.GetString(inbuffer, 0, inbuffer.Length);
 
             Logger.PrintLine("Data Received: " + response);
         }
@@ -652,10 +652,8 @@ namespace CallaTo
         /// <param name="XML"></param>
         public void GetGroupData(string XML)
         {
-            StringReader strReader1 = new StringReader(XML);
-            XmlTextReader txtReader = new XmlTextReader(strReader1);
-
-            Hashtable groupData = new Hashtable();
+            StringReader stringReader = new StringReader(XML);
+            XmlTextReader txtReader = new XmlTextReader(stringReader);
 
             txtReader.Read();
             txtReader.MoveToContent();
@@ -671,12 +669,11 @@ namespace CallaTo
                     txtReader.MoveToContent();
                 }
 
-                string s = txtReader.LocalName;
                 string txt = txtReader.ReadString();
 
-                XElement elem1 = XElement.Parse(txt);
+                XElement zoneGroupState = XElement.Parse(txt);
 
-                foreach (var zoneGroup in elem1.Descendants("ZoneGroup"))
+                foreach (var zoneGroup in zoneGroupState.Descendants("ZoneGroup"))
                 {
                     var temp = CreateGroup(zoneGroup);
 
