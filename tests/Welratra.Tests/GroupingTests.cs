@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Welratra.Tests
 {
-    /// <summary>The Grouping Engine's jobs (DESIGN jobs 12, 13) and the rules they rest on.</summary>
+    /// <summary>The Grouping Engine's jobs and the rules they rest on.</summary>
     [Collection("System")]
     public class GroupingTests
     {
@@ -52,7 +52,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job12_GroupingPage_ListsGroupsPlayersAndWhatTheyPlay()
+        public void GroupingPage_ListsGroupsPlayersAndWhatTheyPlay()
         {
             OpenPage();
             Assert.Equal("4", Out("NUMBEROFGROUPS"));
@@ -71,7 +71,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job13_Regroup_PlayersJoinAndLeave_AndTheGroupsAreRebuilt()
+        public void Regroup_PlayersJoinAndLeave_AndTheGroupsAreRebuilt()
         {
             OpenPage();
             _system.In("GROUPING SELECTGROUP[" + GroupRow("Office") + "]");

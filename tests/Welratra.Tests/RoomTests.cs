@@ -7,8 +7,7 @@ using Xunit;
 
 namespace Welratra.Tests
 {
-    /// <summary>The Device Engine's jobs, JoinUI and the station lookup (DESIGN jobs 4–11, 15, 16), and the rules
-    /// they rest on.</summary>
+    /// <summary>The Device Engine's jobs, JoinUI and the station lookup, and the rules they rest on.</summary>
     [Collection("System")]
     public class RoomTests
     {
@@ -62,7 +61,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job04_SelectGroup_ByNumberButtonOrPlayerName()
+        public void SelectGroup_ByNumberButtonOrPlayerName()
         {
             int office = GroupNumber("Office");
             _system.In("DEVICE GROUPSELECT " + office);
@@ -84,7 +83,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job05_Transport_ReachesTheSpeakerAndComesBack()
+        public void Transport_ReachesTheSpeakerAndComesBack()
         {
             Group office = Select("Office");
             _system.In("DEVICE FAVORITENAMESELECT Road Trip");
@@ -105,7 +104,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job06_Volume_SetStepAndMute_ButNotOnAFixedGroup()
+        public void Volume_SetStepAndMute_ButNotOnAFixedGroup()
         {
             Group office = Select("Office");
             _system.In("DEVICE VOLUMELEVEL 35");
@@ -132,7 +131,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job07_Favorites_TrackStationAndPlaylist_ByNumberButtonOrName()
+        public void Favorites_TrackStationAndPlaylist_ByNumberButtonOrName()
         {
             Group office = Select("Office");
             _system.In("DEVICE FAVORITESELECT 1");
@@ -152,7 +151,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job08_NowPlaying_MetadataArtAndProgress()
+        public void NowPlaying_MetadataArtAndProgress()
         {
             Select("Office");
             _system.In("DEVICE FAVORITESELECT 1");
@@ -168,7 +167,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job09_PlaybackError_ShownThenClearedAfterThreeSeconds()
+        public void PlaybackError_ShownThenClearedAfterThreeSeconds()
         {
             Group den = Select("Den");
             Wait(() => Out("ISIDLE_FB") == "1");
@@ -179,7 +178,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job10_TouchPanel_MenuPlayerAndEvents()
+        public void TouchPanel_MenuPlayerAndEvents()
         {
             Group office = Select("Office");
             string menu = (string)Rpc(1, "MediaPlayer-00.GetMenu", "{\"uuid\":\"panel-1\"}")["result"]["instanceName"];
@@ -230,7 +229,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job11_Offline_StatusMessageThenReconnect()
+        public void Offline_StatusMessageThenReconnect()
         {
             Select("Office");
             _system.TakeOutputs();
@@ -244,7 +243,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job15_JoinUI_DoesTheRoomJobsFromACaller()
+        public void JoinUI_DoesTheRoomJobsFromACaller()
         {
             JoinUI join = _system.JoinUI;
             Assert.Equal(4, join.NumberOfGroups);
@@ -290,7 +289,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job16_StationMetadata_SetsTheTrackName()
+        public void StationMetadata_SetsTheTrackName()
         {
             DeviceDriver den = SystemManager.GetStaticGroupDeviceControl("Den").deviceDriverInstance;
             den.GetNowPlayingMetadata("s1001");

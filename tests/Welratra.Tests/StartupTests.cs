@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Welratra.Tests
 {
-    /// <summary>Start-up and the System Engine's jobs (DESIGN jobs 1, 2, 3, 14).</summary>
+    /// <summary>Start-up and the System Engine's jobs.</summary>
     [Collection("System")]
     public class StartupTests
     {
@@ -13,7 +13,7 @@ namespace Welratra.Tests
         public StartupTests(SystemFixture system) { _system = system; }
 
         [Fact]
-        public void Job01_StartUp_DiscoversBuildsAndConnectsTheGroups()
+        public void StartUp_DiscoversBuildsAndConnectsTheGroups()
         {
             string[] feedback = { "SYSTEM.BUSY_FB = 1", "SYSTEM.DISCOVERINGGROUPS_FB = 1", "SYSTEM.DISCOVERINGGROUPS_FB = 0", "SYSTEM.GETTINGFAVORITES_FB = 1", "SYSTEM.GETTINGFAVORITES_FB = 0", "SYSTEM.SYSTEMCOMPLETE_FB = 1" };
             int at = -1;
@@ -29,7 +29,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job02_Diagnostics_DebugLogOnAndOff_AndThePrints()
+        public void Diagnostics_DebugLogOnAndOff_AndThePrints()
         {
             _system.In("DEVICE GROUPNAMESELECT Office");
             _system.TakeConsole();
@@ -55,7 +55,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job03_GroupAndFavoriteLists_ReachTheRoom()
+        public void GroupAndFavoriteLists_ReachTheRoom()
         {
             Assert.Equal("4", _system.Out("DEVICE", "NUMBEROFGROUPS"));
             Assert.Equal(new[] { "\"Den\"", "\"Living Room + Kitchen\"", "\"Office\"", "\"Patio\"" }, Enumerable.Range(1, 4).Select(i => _system.Out("DEVICE", "GROUPNAMES[" + i + "]")).OrderBy(n => n));
@@ -66,7 +66,7 @@ namespace Welratra.Tests
         }
 
         [Fact]
-        public void Job14_AfterStartUp_FavoritesAreRefreshed_AndTopologyChangesRebuildTheGroups()
+        public void AfterStartUp_FavoritesAreRefreshed_AndTopologyChangesRebuildTheGroups()
         {
             _system.Household.AddFavorite(new Favorite { title = "Morning News", description = "Radio station", @class = "object.item.audioItem.audioBroadcast", uri = "x-welratra-stream:s1001", art = "/art/news.png", station = "s1001" });
             Assert.True(SystemFixture.WaitFor(() => _system.Out("DEVICE", "NUMBEROFFAVORITES") == "4", 25000));

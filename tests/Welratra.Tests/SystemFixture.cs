@@ -88,12 +88,12 @@ namespace Welratra.Tests
     [CollectionDefinition("System")]
     public class SystemCollection : ICollectionFixture<SystemFixture> { }
 
-    /// <summary>Runs each class's tests in the order of their names.</summary>
-    public class ByNameOrderer : ITestCaseOrderer
+    /// <summary>Runs each class's tests in the order they are written.</summary>
+    public class DeclarationOrderer : ITestCaseOrderer
     {
         public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
         {
-            return testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+            return testCases.OrderBy(t => ((IReflectionMethodInfo)t.TestMethod.Method).MethodInfo.MetadataToken);
         }
     }
 }
