@@ -7,7 +7,6 @@ using System.Text; 											// For Basic SIMPL# Classes
 using Crestron.SimplSharp.Net.Http;
 using Crestron.SimplSharp.CrestronXmlLinq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Timers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -370,10 +369,10 @@ namespace CallaTo
             
 
             /////////////// TIMERS //////////////////
-            _reconnectTimer = new CTimer(ReconnectTimerCallback, -1);
-            _updateVolumeTimer = new CTimer(UpdateVolumeTimerCallback, -1);
-            _initialConnectionTimer = new CTimer(InitialConnectionTimerCallback, -1);
-            _subscribeToAVTransportLastChangeTimer = new CTimer(subscribeToAVTransportLastChangeTimerCallback, -1);
+            _reconnectTimer = new CTimer(ReconnectTimerCallback, Timeout.Infinite);
+            _updateVolumeTimer = new CTimer(UpdateVolumeTimerCallback, Timeout.Infinite);
+            _initialConnectionTimer = new CTimer(InitialConnectionTimerCallback, Timeout.Infinite);
+            _subscribeToAVTransportLastChangeTimer = new CTimer(subscribeToAVTransportLastChangeTimerCallback, Timeout.Infinite);
 
             /////////////// HTTP SERVER //////////////////
             _serverPort = SystemManager.GetServerPort();

@@ -205,9 +205,9 @@ namespace CallaTo
                 ClearBusyEvent += new ClearBusyEventHandler(JoinUI_ClearBusyEvent);
             }
 
-            PlaybackPositionTimer = new CTimer(PlaybackPositionTimerCallback, -1);
+            PlaybackPositionTimer = new CTimer(PlaybackPositionTimerCallback, Timeout.Infinite);
 
-            PlaybackErrorTimer = new CTimer(PlaybackErrorTimerCallback, -1);
+            PlaybackErrorTimer = new CTimer(PlaybackErrorTimerCallback, Timeout.Infinite);
         }
         #endregion
 

@@ -351,7 +351,7 @@ namespace CallaTo
         /// </summary>
         public SystemDriver()
         {
-            discoverGroupsTimer = new CTimer(DiscoverGroupsTimerCallback, -1);
+            discoverGroupsTimer = new CTimer(DiscoverGroupsTimerCallback, Timeout.Infinite);
 
             DiscoveryStartedEvent += new DiscoveryStartedEventHandler(SystemDriver_DiscoveryStartedEvent);
             DiscoveryCompleteEvent += new DiscoveryCompleteEventHandler(SystemDriver_DiscoveryCompleteEvent);
@@ -372,12 +372,12 @@ namespace CallaTo
             _httpServer.Open();
             _httpServer.Active = true;
 
-            subscribeToGroupTopologyTimer = new CTimer(SubscribeToGroupTopologyTimerCallback, -1);
-            groupTopologyTimer = new CTimer(GroupTopologyTimerCallback, -1);
+            subscribeToGroupTopologyTimer = new CTimer(SubscribeToGroupTopologyTimerCallback, Timeout.Infinite);
+            groupTopologyTimer = new CTimer(GroupTopologyTimerCallback, Timeout.Infinite);
             GroupTopologyStartedEvent += new GroupTopologyStartedEventHandler(SystemDriver_GroupTopologyStartedEvent);
             GroupTopologyCompleteEvent += new GroupTopologyCompleteEventHandler(SystemDriver_GroupTopologyCompleteEvent);
 
-            _refreshFavoritesTimer = new CTimer(RefreshFavoritesTimerCallback, -1);
+            _refreshFavoritesTimer = new CTimer(RefreshFavoritesTimerCallback, Timeout.Infinite);
 
             Startup = true;
 

@@ -31,8 +31,8 @@ namespace CallaTo
             WebSocket.ReceiveCallBack = this.ReceiveCallback;
             WebSocket.SSL = true;
 
-            _reconnectTimer = new CTimer(this.ReconnectTimerCallback, -1);
-            _subscribeTimer = new CTimer(this.SubscribeTimerCallback, -1);
+            _reconnectTimer = new CTimer(this.ReconnectTimerCallback, Timeout.Infinite);
+            _subscribeTimer = new CTimer(this.SubscribeTimerCallback, Timeout.Infinite);
         }
 
 

@@ -96,7 +96,7 @@ namespace CallaTo
         public void SetConnection(WebSocketConnection connection)
         {
             Connection = connection;
-            _queueTimer = new CTimer(QueueTimerCallback, -1);
+            _queueTimer = new CTimer(QueueTimerCallback, Timeout.Infinite);
         }
 
         //After one-half second without a response, resend the first item of the message queue once.
