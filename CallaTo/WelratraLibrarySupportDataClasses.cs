@@ -189,7 +189,6 @@ namespace CallaTo
                 if (SendQueue.Count < 1)
                 {
                     SendQueue.Enqueue(outgoing);
-                    ResponseCallback = outgoing.ResponseCallback;
                     QueueHandler(false); //this will send the first item in the queue if it is the only one
                 }
                 else
